@@ -110,10 +110,10 @@ namespace Jalvatec.GS
             if (OnConnect() == false) bInitStatus = false;
 
             if (bInitStatus)
-                bInitStatus = this.NotifyGeneratorStatus(Protocol_VGI.VGI_GENERATOR_STATUS_STANDBY);
+                bInitStatus = this.NotifyGeneratorStatus(Protocol_VGI.GENERATOR_GOOD);
             else
             {
-                this.NotifyGeneratorStatus(Protocol_VGI.VGI_GENERATOR_STATUS_ERROR);
+                this.NotifyGeneratorStatus(Protocol_VGI.GENERATOR_ERROR);
                 bInitStatus = false;
                 this.OnStop();
             }
@@ -147,7 +147,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_FOCUS;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_FOCUS;
             vgiHeader.nSize = sizeof(byte);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -169,7 +169,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_KV;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_KV;
             vgiHeader.nSize = 4;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -191,7 +191,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_MA;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_MA;
             vgiHeader.nSize = 8;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -213,7 +213,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_MS;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_MS;
             vgiHeader.nSize = 8;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -235,7 +235,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_MAS;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_MAS;
             vgiHeader.nSize = 8;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -265,7 +265,7 @@ namespace Jalvatec.GS
 
             byte[] ReceptorByte = Utils.StringToNullByte(FocusString);
             
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_RECEPTOR;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_RECEPTOR;
             vgiHeader.nSize = (uint)ReceptorByte.Length;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -288,7 +288,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_AEC_FIELD;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_AEC_FIELD;
             vgiHeader.nSize = sizeof(byte) + sizeof(int);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -311,7 +311,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(260);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_AEC_FILM_LIST;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_AEC_FILM_LIST;
             vgiHeader.nSize = 0;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -345,7 +345,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
             
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_AEC_FILM;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_AEC_FILM;
             vgiHeader.nSize = 1;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -367,7 +367,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_DENSITY;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_DENSITY;
             vgiHeader.nSize = sizeof(double);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -392,7 +392,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_DOSEMODE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_DOSEMODE;
             vgiHeader.nSize = 1;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -417,7 +417,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(40);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_DOSEVALUE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_DOSE_VALUE;
             vgiHeader.nSize = sizeof(byte) + sizeof(int) + (sizeof(double) * 3);
             byte byteParam = 0x01;
             byte[] bytesHeader = Utils.StructToByte(vgiHeader);
@@ -444,7 +444,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM =   Protocol_VGI.VGI_NOTIFY_HUVALUE;
+            vgiHeader.nIDOM =   Protocol_VGI.NOTIFY_HU_VALUE;
             vgiHeader.nSize =   sizeof(byte);
 
             byte byteParam = (byte)(Convert.ToByte(nVHU));
@@ -469,7 +469,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_AEC_BACKUP_MODE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_AEC_BACKUP_MODE;
             vgiHeader.nSize = 1;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -492,7 +492,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
             
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_EXPOSURE_STATUS;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_RAD_EXPOSURE_STATUS;
             vgiHeader.nSize = sizeof(byte);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -516,7 +516,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(40);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_EXPOSURED_DOSEVALUE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_EXPOSURED_DOSE_VALUE;
             vgiHeader.nSize = sizeof(int) + (sizeof(double) * 3);
 
             byte[] headerByte = Utils.StructToByte(vgiHeader);
@@ -542,7 +542,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_BODYSIZE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_BODY_SIZE;
             vgiHeader.nSize = sizeof(byte);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -609,7 +609,7 @@ namespace Jalvatec.GS
 
             byte[] BuffDoseTable = Utils.StructToByte(vgiDoseTable);
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_DOSETABLE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_DOSE_TABLE;
             vgiHeader.nSize = (uint)BuffDoseTable.Length;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
@@ -634,7 +634,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_DAPVALUE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_DAP_VALUE;
             vgiHeader.nSize = sizeof(double);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -656,7 +656,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_DAP_STATUS;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_DAP_STATUS;
             vgiHeader.nSize = 1;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -678,7 +678,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_GENERATOR_STATUS;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_GENERATOR_STATUS;
             vgiHeader.nSize = 1;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -700,7 +700,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_CMSIZE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_CM_SIZE;
             vgiHeader.nSize = sizeof(int);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -722,7 +722,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_EXPOSURE_ENABLE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_EXPOSURE_ENABLE;
             vgiHeader.nSize = sizeof(int);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -750,7 +750,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(50);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_DEFAULTDOSEVALUE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_DEFAULT_DOSE_VALUE;
             vgiHeader.nSize = sizeof(int) + (sizeof(double) * 5) + sizeof(int);
 
             byte[] headerByte = Utils.StructToByte(vgiHeader);
@@ -814,7 +814,7 @@ namespace Jalvatec.GS
             bCodeLenght = (byte)(sCodeTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_ERROR;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_ERROR;
             vgiHeader.nSize = (uint)(codeByte.Length + msgByte.Length + 3);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
@@ -863,7 +863,7 @@ namespace Jalvatec.GS
             bCodeLenght = (byte)(sCodeTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_WARNING;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_WARNING;
             vgiHeader.nSize = (uint)(codeByte.Length + msgByte.Length + 3);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
@@ -911,7 +911,7 @@ namespace Jalvatec.GS
             bCodeLenght = (byte)(sCodeTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_INTERLOCK;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_INTERLOCK;
             vgiHeader.nSize = (uint)(codeByte.Length + msgByte.Length + 2);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
@@ -937,7 +937,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_CLEARERROR;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_CLEAR_ERROR;
             vgiHeader.nSize = 0;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -957,7 +957,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_CLEARWARNING;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_CLEAR_WARNING;
             vgiHeader.nSize = 0;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -977,7 +977,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
             
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_CLEARINTERLOCK;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_CLEAR_INTERLOCK;
             vgiHeader.nSize = 0;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -1020,7 +1020,7 @@ namespace Jalvatec.GS
             bTitleLenght = (byte)(sTitleTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_REQUIREPOUPMESSAGE;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_REQUIRE_POPUP_MESSAGE;
             vgiHeader.nSize = (uint)(codeByte.Length + msgByte.Length + 6);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
@@ -1047,7 +1047,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_REQUIRESHUTDOWNPC;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_REQUIRE_SHUTDOWN_PC;
             vgiHeader.nSize = sizeof(int);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -1111,7 +1111,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
             
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_QUERY_FUNCTION;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_FUNCTION;
             vgiHeader.nSize = sizeof(int);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -1133,7 +1133,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(200);
 
-            vgiHeader.nIDOM = Protocol_VGI.VGI_NOTIFY_RECEPTOR_LIST;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_RECEPTOR_LIST;
             vgiHeader.nSize = 0;
             byte[] headerByte = Utils.StructToByte(vgiHeader);
             stream.Write(headerByte, 0, headerByte.Length);
@@ -1820,17 +1820,25 @@ namespace Jalvatec.GS
         {
             if (this.VxGenerator != null)
             {
-                if (VxGenerator.GetReceptorList().Count == 0)
-                {
-                    VxGenerator.AddReceptor("NO-BUCKY");
-                    VxGenerator.AddReceptor("BUCKY1");
-                    VxGenerator.AddReceptor("BUCKY2");
-                }
+                InitReceptorList();
 
                 NotifyReceptorList(this.VxGenerator.GetReceptorListString());
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Fills the receptor list with the buckies while it is empty.
+        /// </summary>
+        protected void InitReceptorList()
+        {
+            if (VxGenerator.GetReceptorList().Count == 0)
+            {
+                VxGenerator.AddReceptor("NO-BUCKY");
+                VxGenerator.AddReceptor("BUCKY1");
+                VxGenerator.AddReceptor("BUCKY2");
+            }
         }
 
         public virtual bool OnGetDoseTable()

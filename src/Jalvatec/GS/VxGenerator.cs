@@ -280,7 +280,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Left"].Value) == 1)
-                        m_DefualtAecValue |= (uint)AEC_FIELD.Left;
+                        m_DefualtAecValue |= (uint)Protocol_VGI.AEC_LEFT_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -289,7 +289,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Center"].Value) == 1)
-                        m_DefualtAecValue |= (uint)AEC_FIELD.Center;
+                        m_DefualtAecValue |= (uint)Protocol_VGI.AEC_CENTER_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -298,7 +298,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Right"].Value) == 1)
-                        m_DefualtAecValue |= (uint)AEC_FIELD.Right;
+                        m_DefualtAecValue |= (uint)Protocol_VGI.AEC_RIGHT_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -358,7 +358,7 @@ namespace Jalvatec.GS
                 {
                     if (Nodes["Support2PMode"] != null && Nodes["Support2PMode"].Attributes["Value"] != null && Nodes["Support2PMode"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_2PMODE;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.Support2PMode;
                         m_stVGIDataInfo.nDOSEMode = 2;
                     }
                     else
@@ -368,7 +368,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["Support3PMode"] != null && Nodes["Support3PMode"].Attributes["Value"] != null && Nodes["Support3PMode"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_3PMODE;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.Support3PMode;
                         m_stVGIDataInfo.nDOSEMode = 3;
                     }
                     else
@@ -378,7 +378,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["kvControl"] != null && Nodes["kvControl"].Attributes["Value"] != null && Nodes["kvControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.KV;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.kvControl;
                     }
                     else
                     {
@@ -387,7 +387,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["mAin3PControl"] != null && Nodes["mAin3PControl"].Attributes["Value"] != null && Nodes["mAin3PControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MA_IN_3PMODE;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.mAin3PControl;
                     }
                     else
                     {
@@ -396,7 +396,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["mAin2PControl"] != null && Nodes["mAin2PControl"].Attributes["Value"] != null && Nodes["mAin2PControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MA;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.mAin2PControl;
                     }
                     else
                     {
@@ -406,7 +406,7 @@ namespace Jalvatec.GS
                     if (Nodes["mAsConrol"] != null && Nodes["mAsConrol"].Attributes["Value"] != null && Nodes["mAsConrol"].Attributes["Value"].Value == "1"
                        || Nodes["mAsControl"] != null && Nodes["mAsControl"].Attributes["Value"] != null && Nodes["mAsControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MAS;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.mAsControl;
                     }
                     else
                     {
@@ -415,7 +415,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["msControl"] != null && Nodes["msControl"].Attributes["Value"] != null && Nodes["msControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MS;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.msControl;
                     }
                     else
                     {
@@ -424,7 +424,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["mAinAECControl"] != null && Nodes["mAinAECControl"].Attributes["Value"] != null && Nodes["mAinAECControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MA_IN_AEC;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.mAinAECControl;
                         m_stVGIDataInfo.nAECType = 1;
                     }
                     else
@@ -434,7 +434,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["mAsinAECControl"] != null && Nodes["mAsinAECControl"].Attributes["Value"] != null && Nodes["mAsinAECControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MAS_IN_AEC;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.mAsinAECControl;
                         m_stVGIDataInfo.nAECType = 2;
                     }
                     else
@@ -444,7 +444,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["msinAECControl"] != null && Nodes["msinAECControl"].Attributes["Value"] != null && Nodes["msinAECControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MS_IN_AEC;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.msinAECControl;
                     }
                     else
                     {
@@ -453,7 +453,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["mAinAEC3PControl"] != null && Nodes["mAinAEC3PControl"].Attributes["Value"] != null && Nodes["mAinAEC3PControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MA_IN_AEC_3P;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.mAinAEC3PControl;
                         m_stVGIDataInfo.nAECType = 1;
                     }
                     else
@@ -463,7 +463,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["mAsinAEC3PControl"] != null && Nodes["mAsinAEC3PControl"].Attributes["Value"] != null && Nodes["mAsinAEC3PControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MAS_IN_AEC_3P;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.mAsinAEC3PControl;
                         m_stVGIDataInfo.nAECType = 2;
                     }
                     else
@@ -473,7 +473,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["msinAEC3PControl"] != null && Nodes["msinAEC3PControl"].Attributes["Value"] != null && Nodes["msinAEC3PControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.MS_IN_AEC_3P;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.msinAEC3PControl;
                     }
                     else
                     {
@@ -482,7 +482,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["FocusControl"] != null && Nodes["FocusControl"].Attributes["Value"] != null && Nodes["FocusControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_FOCUS;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.FocusControl;
                     }
                     else
                     {
@@ -491,7 +491,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["FocusIndirectControl"] != null && Nodes["FocusIndirectControl"].Attributes["Value"] != null && Nodes["FocusIndirectControl"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.FOCUS_INDIRECT_MODE;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.FocusIndirectControl;
                     }
                     else
                     {
@@ -500,7 +500,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportAEC"] != null && Nodes["SupportAEC"].Attributes["Value"] != null && Nodes["SupportAEC"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_AEC;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportAEC;
                     }
                     else
                     {
@@ -509,7 +509,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportAECDensity"] != null && Nodes["SupportAECDensity"].Attributes["Value"] != null && Nodes["SupportAECDensity"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_AEC_DENSITY;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportAECDensity;
                     }
                     else
                     {
@@ -518,7 +518,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportAECFilmSpeed"] != null && Nodes["SupportAECFilmSpeed"].Attributes["Value"] != null && Nodes["SupportAECFilmSpeed"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_AEC_FILM_SPEED;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportAECFilmSpeed;
                     }
                     else
                     {
@@ -527,7 +527,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["ErrorResetable"] != null && Nodes["ErrorResetable"].Attributes["Value"] != null && Nodes["ErrorResetable"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.ERROR_RESETABLE;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.ErrorResetable;
                     }
                     else
                     {
@@ -536,7 +536,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["ErrorBeep"] != null && Nodes["ErrorBeep"].Attributes["Value"] != null && Nodes["ErrorBeep"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.ERROR_BEEP;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.ErrorBeep;
                     }
                     else
                     {
@@ -545,7 +545,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["ErrorResetUI"] != null && Nodes["ErrorResetUI"].Attributes["Value"] != null && Nodes["ErrorResetUI"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.ERROR_RESET_UI;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.ErrorResetUI;
                     }
                     else
                     {
@@ -554,7 +554,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportReceptorMapping"] != null && Nodes["SupportReceptorMapping"].Attributes["Value"] != null && Nodes["SupportReceptorMapping"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_RECEPTOR_LIST;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportReceptorMapping;
                     }
                     else
                     {
@@ -563,7 +563,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportReorderReceptorList"] != null && Nodes["SupportReorderReceptorList"].Attributes["Value"] != null && Nodes["SupportReorderReceptorList"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_RECEPTOR_RE_ORDERING;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportReorderReceptorList;
                     }
                     else
                     {
@@ -572,7 +572,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportBuckyMapping"] != null && Nodes["SupportBuckyMapping"].Attributes["Value"] != null && Nodes["SupportBuckyMapping"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_BUCKY_TABLE_MAPPING;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportBuckyMapping;
                     }
                     else
                     {
@@ -581,7 +581,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportHU"] != null && Nodes["SupportHU"].Attributes["Value"] != null && Nodes["SupportHU"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_HU;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportHU;
                     }
                     else
                     {
@@ -590,7 +590,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportExposuredDose"] != null && Nodes["SupportExposuredDose"].Attributes["Value"] != null && Nodes["SupportExposuredDose"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_EXPOSURE_DOSE;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportExposuredDose;
                     }
                     else
                     {
@@ -599,7 +599,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportReconnectDevice"] != null && Nodes["SupportReconnectDevice"].Attributes["Value"] != null && Nodes["SupportReconnectDevice"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_RECONNECT_DEVICE;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportReconnectDevice;
                     }
                     else
                     {
@@ -608,7 +608,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["SupportDAP"] != null && Nodes["SupportDAP"].Attributes["Value"] != null && Nodes["SupportDAP"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SUPPORT_DAP;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SupportDAP;
                     }
                     else
                     {
@@ -617,7 +617,7 @@ namespace Jalvatec.GS
 
                     if (Nodes["CanUseSecondMonitor"] != null && Nodes["CanUseSecondMonitor"].Attributes["Value"] != null && Nodes["CanUseSecondMonitor"].Attributes["Value"].Value == "1")
                     {
-                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.SECOND_MONITOR;
+                        m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.CanUseSecondMonitor;
                     }
                     else
                     {
@@ -665,7 +665,7 @@ namespace Jalvatec.GS
             string key = "";
             foreach (string data in m_vFilmSpeed)
             {
-                if (key != "'")
+                if (key != "")
                 {
                     key = key + ("\\" + data);
                 }
@@ -702,7 +702,7 @@ namespace Jalvatec.GS
             string key = "";
             foreach (string data in m_vReceptor)
             {
-                if (key != "'")
+                if (key != "")
                 {
                     key = key + ("\\" + data);
                 }

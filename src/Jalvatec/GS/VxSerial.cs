@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.IO.Ports;
 
-using Logger;
+using Jalvatec.GS.Logger;
 
 namespace Jalvatec.GS
 {

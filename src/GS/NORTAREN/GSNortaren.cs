@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Jalvatec;
+using Jalvatec.GS;
+using Jalvatec.GS.Logger;
+
+namespace GS.NORTAREN
+{
+    /// <summary>
+    /// Generator server of the Nortaren series: GS-Manager's commands go to the generator as 14-byte packets,
+    /// the generator's updates come back to GS-Manager as notifications.
+    /// </summary>
+    internal class GSNortaren : VxComm
+    {
+        private const string className = "GSNortaren";
+
+        #region Packet
+
+        private const int PACKET_SIZE = 14;
+        private const byte HEADER1 = 0xF0;
+        private const byte HEADER2 = 0x0A;
+        private const byte TAIL = 0x0F;
+        private const byte TO_GENERATOR = 0x01;
+        private const int CHECKSUM_INDEX = 12;
+        private const int DATA_INDEX = 4;
+
+        // GS -> generator
+        private const byte CONNECT = 1;
+
+        // generator -> GS
+        private const byte UPDATE_RKVMATIME = 201;
+        private const byte UPDATE_BUCKY = 202;
+        private const byte UPDATE_AEC = 203;
+        private const byte UPDATE_TIME_MAS_SELECT = 230;
+        private const byte UPDATE_EXP_STATE = 240;
+        private const byte UPDATE_HU_PERCENT = 241;
+        private const byte UPDATE_FOCAL_SPOT = 243;
+        private const byte UPDATE_FB_RKVMATIME = 245;
+        private const byte UPDATE_XRAY_ENABLE = 246;
+        private const byte UPDATE_WARNING = 253;
+        private const byte UPDATE_ERROR = 254;
+
+        // SET_TIME_MAS_SELECT / UPDATE_TIME_MAS_SELECT
+        private const byte SELECT_TIME = 1;
+
+        #endregion Packet
+
+        private const int CONNECT_TIMEOUT = 3000;
+
+        private readonly VxGenerator m_Generator;
+        private IGeneratorIO m_IO;
+        private Thread m_ReadThread;
+        private volatile bool m_bRunning;
+        private readonly ManualResetEvent m_FirstPacket = new ManualResetEvent(false);
+
+        // measured in the last exposure
+        private int m_nFBKV;
+        private double m_dFBMA;
+        private double m_dFBMS;
+
+        public GSNortaren(string configFile) : this(new VxGenerator(configFile))
+        {
+        }
+
+        private GSNortaren(VxGenerator generator) : base(generator)
+        {
+            m_Generator = generator;
+            InitReceptorList();
+            InitializeVxComm();
+        }
+
+        #region Generator link
+
+        public override bool OnConnect()
+        {
+            Log.d(className, "OnConnect type :{0}", m_Generator.ConnectionType);
+
+            VxIO type;
+            if (!Enum.TryParse(m_Generator.ConnectionType, out type))
+                return false;
+
+            switch (type)
+            {
+                case VxIO.SERIAL:
+                case VxIO.BLUETOOTH:
+                    VxSerial serial = new VxSerial();
+                    serial.SetPort(m_Generator.Port);
+                    m_IO = serial;
+                    break;
+                case VxIO.TCP:
+                    m_IO = new VxTCP();
+                    break;
+                default:
+                    m_IO = new VxUDP();
+                    break;
+            }
+
+            if (!m_IO.Connect())
+            {
+                Log.d(className, "Failed to connect the generator.");
+                return false;
+            }
+
+            m_bRunning = true;
+            m_ReadThread = new Thread(readPackets);
+            m_ReadThread.IsBackground = true;
+            m_ReadThread.Start();
+
+            send(CONNECT);
+            if (!m_FirstPacket.WaitOne(CONNECT_TIMEOUT))
+            {
+                Log.d(className, "No answer from the generator.");
+                return false;
+            }
+
+            Log.d(className, "Generator connected.");
+            return true;
+        }
+
+        public override bool OnStop()
+        {
+            Log.d(className, "OnStop");
+            m_bRunning = false;
+            if (m_IO != null)
+                m_IO.DisConnect();
+            if (m_ReadThread != null)
+                m_ReadThread.Join(1000);
+            StopVxComm();
+            return true;
+        }
+
+        private bool send(byte command, params byte[] data)
+        {
+            byte[] packet = new byte[PACKET_SIZE];
+            packet[0] = HEADER1;
+            packet[1] = HEADER2;
+            packet[2] = TO_GENERATOR;
+            packet[3] = command;
+            data.CopyTo(packet, DATA_INDEX);
+            packet[CHECKSUM_INDEX] = checksum(packet);
+            packet[PACKET_SIZE - 1] = TAIL;
+
+            Log.d(className, "Send command {0} : {1}", command, BitConverter.ToString(data));
+            return m_IO != null && m_IO.Write(packet);
+        }
+
+        private static byte checksum(byte[] packet)
+        {
+            byte sum = 0;
+            for (int i = 2; i < CHECKSUM_INDEX; i++)
+                sum ^= packet[i];
+            return sum;
+        }
+
+        /// <summary>
+        /// Reads from the link until it closes or OnStop: UDP gives a packet a datagram, serial a byte stream.
+        /// </summary>
+        private void readPackets()
+        {
+            List<byte> received = new List<byte>();
+
+            while (m_bRunning)
+            {
+                byte[] data = m_IO.Read();
+                if (!m_bRunning || data == null || data.Length == 0)
+                    break;
+
+                received.AddRange(data);
+                foreach (byte[] packet in cutPackets(received))
+                    onPacket(packet);
+            }
+
+            m_bRunning = false;
+            Log.d(className, "Generator link closed.");
+        }
+
+        /// <summary>
+        /// Cuts the packets out of the received bytes at their header. Bytes before a header are dropped, so is
+        /// a packet with a wrong tail or checksum; an incomplete packet stays for the next read.
+        /// </summary>
+        private static List<byte[]> cutPackets(List<byte> received)
+        {
+            List<byte[]> packets = new List<byte[]>();
+
+            while (true)
+            {
+                int start = 0;
+                while (start + 1 < received.Count && !(received[start] == HEADER1 && received[start + 1] == HEADER2))
+                    start++;
+                received.RemoveRange(0, start);
+
+                if (received.Count < PACKET_SIZE)
+                    return packets;
+
+                byte[] packet = received.GetRange(0, PACKET_SIZE).ToArray();
+                if (packet[PACKET_SIZE - 1] == TAIL && packet[CHECKSUM_INDEX] == checksum(packet))
+                {
+                    packets.Add(packet);
+                    received.RemoveRange(0, PACKET_SIZE);
+                }
+                else
+                {
+                    Log.d(className, "Dropped packet : {0}", BitConverter.ToString(packet));
+                    received.RemoveAt(0);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Turns an update of the generator into the generator's values and its notification to GS-Manager.
+        /// </summary>
+        private void onPacket(byte[] packet)
+        {
+            byte update = packet[3];
+            byte d1 = packet[DATA_INDEX];
+            Log.d(className, "Update {0} : {1}", update, BitConverter.ToString(packet, DATA_INDEX, 8));
+
+            switch (update)
+            {
+                case UPDATE_RKVMATIME:
+                    m_Generator.KV = d1;
+                    m_Generator.MA = m_Generator.MaList[packet[DATA_INDEX + 1]];
+                    m_Generator.MS = m_Generator.MsList[packet[DATA_INDEX + 2]];
+                    m_Generator.MAS = m_Generator.MasList[packet[DATA_INDEX + 3]];
+                    NotifyKV(m_Generator.KV);
+                    NotifyMA(m_Generator.MA);
+                    NotifyMS(m_Generator.MS);
+                    NotifyMAS(m_Generator.MAS);
+                    break;
+                case UPDATE_BUCKY:
+                    m_Generator.Receptor = d1;
+                    NotifyReceptor(m_Generator.GetIndexToValue_Receptor(d1));
+                    break;
+                case UPDATE_AEC:
+                    m_Generator.AecType = d1;
+                    m_Generator.AecFieldValue = packet[DATA_INDEX + 1];
+                    m_Generator.AecFilm = packet[DATA_INDEX + 2];
+                    m_Generator.IndexDensity = packet[DATA_INDEX + 3];
+                    m_Generator.Density = m_Generator.DensityList[m_Generator.IndexDensity];
+                    NotifyAECField(m_Generator.AecType, (int)m_Generator.AecFieldValue);
+                    NotifyAECFILM(m_Generator.AecFilm);
+                    NotifyDensity(m_Generator.Density);
+                    break;
+                case UPDATE_TIME_MAS_SELECT:
+                    m_Generator.DoseMode = d1 == SELECT_TIME ? Protocol_VGI.DOSE_MODE_3P : Protocol_VGI.DOSE_MODE_2P;
+                    NotifyDOSEMode(m_Generator.DoseMode);
+                    break;
+                case UPDATE_EXP_STATE:
+                    m_Generator.ExposureStatus = d1;
+                    NotifyExposureStatus(d1);
+                    break;
+                case UPDATE_HU_PERCENT:
+                    m_Generator.HeatUnit = d1;
+                    NotifyHUValue(d1);
+                    break;
+                case UPDATE_FOCAL_SPOT:
+                    m_Generator.Focus = d1;
+                    NotifyFocus(d1);
+                    break;
+                case UPDATE_FB_RKVMATIME:
+                    // kV, mA and ms x 10, each little-endian
+                    m_nFBKV = (int)Math.Round(BitConverter.ToUInt16(packet, DATA_INDEX) / 10.0);
+                    m_dFBMA = BitConverter.ToUInt16(packet, DATA_INDEX + 2) / 10.0;
+                    m_dFBMS = BitConverter.ToUInt16(packet, DATA_INDEX + 4) / 10.0 / 1000.0;
+                    NotifyExposuredDOSEValue(m_nFBKV, m_dFBMA, m_dFBMA * m_dFBMS, m_dFBMS);
+                    break;
+                case UPDATE_XRAY_ENABLE:
+                    NotifyExposureEnable(d1);
+                    break;
+                case UPDATE_WARNING:
+                    if (d1 == 0)
+                        NotifyClearWarning();
+                    else
+                        NotifyWarning("W" + d1.ToString("X2"), "Generator warning");
+                    break;
+                case UPDATE_ERROR:
+                    bool bError = false;
+                    for (int i = DATA_INDEX; i < DATA_INDEX + 3; i++)
+                    {
+                        if (packet[i] != 0)
+                        {
+                            bError = true;
+                            NotifyError(Protocol_VGI.ERROR_RECOVERABLE, "E" + packet[i].ToString("X2"), "Generator error");
+                        }
+                    }
+                    if (!bError)
+                        NotifyClearError();
+                    break;
+            }
+            m_FirstPacket.Set();
+        }
+
+        #endregion Generator link
+    }
+}
