@@ -173,6 +173,58 @@ namespace GeneratorStandIn
                     send(253, m_warning);
                     send(254, m_errors);
                     break;
+                case 10:
+                    m_kv = d[0];
+                    m_maIndex = d[1];
+                    m_timeIndex = d[2];
+                    sendDose();
+                    break;
+                case 11:
+                    m_kv = d[0];
+                    sendDose();
+                    break;
+                case 12:
+                    m_maIndex = d[0];
+                    sendDose();
+                    break;
+                case 13:
+                    m_timeIndex = d[0];
+                    sendDose();
+                    break;
+                case 115:
+                    m_kv = d[0];
+                    m_masIndex = d[1];
+                    sendDose();
+                    break;
+                case 21:
+                case 22:
+                case 23:
+                    m_bucky = (byte)(command - 21);
+                    send(202, m_bucky);
+                    break;
+                case 30:
+                    m_chamber = d[0];
+                    m_field = d[1];
+                    sendAec();
+                    break;
+                case 33:
+                case 34:
+                case 35:
+                    m_screen = (byte)(command - 32);
+                    sendAec();
+                    break;
+                case 40:
+                    m_densityIndex = d[0];
+                    sendAec();
+                    break;
+                case 96:
+                    m_focus = d[0];
+                    send(243, m_focus);
+                    break;
+                case 110:
+                    m_select = d[0];
+                    send(230, m_select);
+                    break;
             }
         }
 

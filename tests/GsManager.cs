@@ -39,17 +39,24 @@ namespace GS.NORTAREN.Tests
             });
         }
 
-        public void Send(uint command, params byte[] payload)
+        /// <summary>Sends a command with its payload: bytes, ints, doubles and null-terminated strings.</summary>
+        public void Send(uint command, params object[] values)
         {
-            Send(command, (uint)payload.Length, payload);
-        }
+            List<byte> payload = new List<byte>();
+            foreach (object value in values)
+            {
+                switch (value)
+                {
+                    case byte b: payload.Add(b); break;
+                    case int i: payload.AddRange(BitConverter.GetBytes(i)); break;
+                    case double d: payload.AddRange(BitConverter.GetBytes(d)); break;
+                    case string text: payload.AddRange(Encoding.Latin1.GetBytes(text + "\0")); break;
+                }
+            }
 
-        /// <summary>Sends a command whose header gives nSize, whatever the payload holds.</summary>
-        public void Send(uint command, uint size, byte[] payload)
-        {
-            byte[] packet = new byte[12 + payload.Length];
+            byte[] packet = new byte[12 + payload.Count];
             BitConverter.GetBytes(Protocol_VGI.VGI_HEADER_SIG).CopyTo(packet, 0);
-            BitConverter.GetBytes(size).CopyTo(packet, 4);
+            BitConverter.GetBytes(payload.Count).CopyTo(packet, 4);
             BitConverter.GetBytes(command).CopyTo(packet, 8);
             payload.CopyTo(packet, 12);
             m_pipe.Write(packet);

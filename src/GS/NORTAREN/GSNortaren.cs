@@ -27,6 +27,17 @@ namespace GS.NORTAREN
 
         // GS -> generator
         private const byte CONNECT = 1;
+        private const byte SET_RKVMATIME = 10;
+        private const byte SET_RKV = 11;
+        private const byte SET_RMA = 12;
+        private const byte SET_RTIME = 13;
+        private const byte SET_NO_BUCKY = 21;           // SET_BUCKY1, SET_BUCKY2 follow
+        private const byte SET_AEC = 30;
+        private const byte SET_AEC_SCREEN_SLOW = 33;    // SET_AEC_SCREEN_NORMAL, SET_AEC_SCREEN_FAST follow
+        private const byte SET_AEC_DENSITY = 40;
+        private const byte SET_FOCAL_SPOT = 96;
+        private const byte SET_TIME_MAS_SELECT = 110;
+        private const byte SET_2POINT_RKVMAS = 115;
 
         // generator -> GS
         private const byte UPDATE_RKVMATIME = 201;
@@ -43,6 +54,7 @@ namespace GS.NORTAREN
 
         // SET_TIME_MAS_SELECT / UPDATE_TIME_MAS_SELECT
         private const byte SELECT_TIME = 1;
+        private const byte SELECT_MAS = 2;
 
         #endregion Packet
 
@@ -292,5 +304,192 @@ namespace GS.NORTAREN
         }
 
         #endregion Generator link
+        #region GS-Manager commands
+
+        /// <summary>
+        /// The index of the next (step 1) or previous (step -1) table entry from the current one; at an end it stays.
+        /// </summary>
+        private static int nextIndex(int index, int step, int count)
+        {
+            return Math.Max(0, Math.Min(count - 1, index + step));
+        }
+
+        private bool stepKv(int step)
+        {
+            List<int> kvList = m_Generator.KvList;
+            return send(SET_RKV, (byte)kvList[nextIndex(m_Generator.GetKvToIndex(m_Generator.KV), step, kvList.Count)]);
+        }
+
+        private bool stepMa(int step)
+        {
+            return send(SET_RMA, (byte)nextIndex(m_Generator.GetMaToIndex(m_Generator.MA), step, m_Generator.MaList.Count));
+        }
+
+        private bool stepMs(int step)
+        {
+            return send(SET_RTIME, (byte)nextIndex(m_Generator.GetMsToIndex(m_Generator.MS), step, m_Generator.MsList.Count));
+        }
+
+        private bool stepMas(int step)
+        {
+            return send(SET_2POINT_RKVMAS, m_Generator.KV, (byte)nextIndex(m_Generator.GetMasToIndex(m_Generator.MAS), step, m_Generator.MasList.Count));
+        }
+
+        private bool stepDensity(int step)
+        {
+            return send(SET_AEC_DENSITY, (byte)nextIndex(m_Generator.GetDensityToIndex(m_Generator.Density), step, m_Generator.DensityList.Count));
+        }
+
+        public override bool OnKvUp()
+        {
+            return stepKv(1);
+        }
+
+        public override bool OnKvDown()
+        {
+            return stepKv(-1);
+        }
+
+        public override bool OnGetKv()
+        {
+            return NotifyKV(m_Generator.KV);
+        }
+
+        public override bool OnMaUp()
+        {
+            return stepMa(1);
+        }
+
+        public override bool OnMaDown()
+        {
+            return stepMa(-1);
+        }
+
+        public override bool OnGetMa()
+        {
+            return NotifyMA(m_Generator.MA);
+        }
+
+        public override bool OnMsUp()
+        {
+            return stepMs(1);
+        }
+
+        public override bool OnMsDown()
+        {
+            return stepMs(-1);
+        }
+
+        public override bool OnGetMs()
+        {
+            return NotifyMS(m_Generator.MS);
+        }
+
+        public override bool OnMasUp()
+        {
+            return stepMas(1);
+        }
+
+        public override bool OnMasDown()
+        {
+            return stepMas(-1);
+        }
+
+        public override bool OnGetMas()
+        {
+            return NotifyMAS(m_Generator.MAS);
+        }
+
+        public override bool OnDensityUp()
+        {
+            return stepDensity(1);
+        }
+
+        public override bool OnDensityDown()
+        {
+            return stepDensity(-1);
+        }
+
+        public override bool OnSetDensity(double dDensity)
+        {
+            int index = m_Generator.GetDensityToIndex(dDensity);
+            if (index < 0)
+                return false;
+            return send(SET_AEC_DENSITY, (byte)index);
+        }
+
+        public override bool OnGetDensity()
+        {
+            return NotifyDensity(m_Generator.Density);
+        }
+
+        public override bool OnSetFocus(byte bFocus)
+        {
+            return send(SET_FOCAL_SPOT, bFocus);
+        }
+
+        public override bool OnGetFocus()
+        {
+            return NotifyFocus(m_Generator.Focus);
+        }
+
+        public override bool OnSetReceptor(string sReceptor)
+        {
+            int index = m_Generator.GetReceptorList().IndexOf(sReceptor);
+            if (index < 0)
+                return false;
+            return send((byte)(SET_NO_BUCKY + index));
+        }
+
+        public override bool OnGetReceptor()
+        {
+            return NotifyReceptor(m_Generator.GetIndexToValue_Receptor(m_Generator.Receptor));
+        }
+
+        public override bool OnSetAecField(byte bAecType, uint nAecField)
+        {
+            return send(SET_AEC, bAecType, (byte)nAecField);
+        }
+
+        public override bool OnGetAecField()
+        {
+            return NotifyAECField(m_Generator.AecType, (int)m_Generator.AecFieldValue);
+        }
+
+        public override bool OnSetAecFilm(byte bAECValue)
+        {
+            if (bAECValue < Protocol_VGI.AECFILM_SLOW || bAECValue > Protocol_VGI.AECFILM_FAST)
+                return false;
+            return send((byte)(SET_AEC_SCREEN_SLOW + bAECValue - Protocol_VGI.AECFILM_SLOW));
+        }
+
+        public override bool OnGetAecFilm()
+        {
+            return NotifyAECFILM(m_Generator.AecFilm);
+        }
+
+        public override bool OnSetDoseMode(byte bDoseMode)
+        {
+            if (bDoseMode == Protocol_VGI.DOSE_MODE_3P)
+                return send(SET_TIME_MAS_SELECT, SELECT_TIME);
+            if (bDoseMode == Protocol_VGI.DOSE_MODE_2P)
+                return send(SET_TIME_MAS_SELECT, SELECT_MAS);
+            return false;
+        }
+
+        public override bool OnSetDose(int nKV, double dMA, double dMAS, double dMS, byte bFocus)
+        {
+            int maIndex = m_Generator.GetMaToIndex(dMA);
+            int msIndex = m_Generator.GetMsToIndex(dMS);
+            if (m_Generator.GetKvToIndex(nKV) < 0 || maIndex < 0 || msIndex < 0)
+                return false;
+
+            bool bSent = send(SET_RKVMATIME, (byte)nKV, (byte)maIndex, (byte)msIndex);
+            if (bFocus != Protocol_VGI.FOCUS_NONE)
+                bSent &= send(SET_FOCAL_SPOT, bFocus);
+            return bSent;
+        }
+
+        #endregion GS-Manager commands
     }
 }

@@ -1,0 +1,247 @@
+using System;
+using Jalvatec;
+using Xunit;
+
+namespace GS.NORTAREN.Tests
+{
+    /// <summary>GS-Manager's set and get commands, through the generator and back.</summary>
+    public class CommandTests
+    {
+        private static int Int(byte[] payload)
+        {
+            return BitConverter.ToInt32(payload, 0);
+        }
+
+        private static double Double(byte[] payload)
+        {
+            return BitConverter.ToDouble(payload, 0);
+        }
+
+        [Fact]
+        public void KvUpDownAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_KV_UP);
+                Assert.Equal(71, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+                Assert.Contains("<- SET_RKV 71 ", bench.StandInOutput);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_KV_DOWN);
+                Assert.Equal(70, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_KV);
+                Assert.Equal(70, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+            }
+        }
+
+        [Fact]
+        public void MaUpDownAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MA_UP);
+                Assert.Equal(12.5, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
+                Assert.Contains("<- SET_RMA 1 ", bench.StandInOutput);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MA_DOWN);
+                Assert.Equal(10, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_MA);
+                Assert.Equal(10, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
+            }
+        }
+
+        [Fact]
+        public void MsUpDownAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MS_UP);
+                Assert.Equal(0.0063, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
+                Assert.Contains("<- SET_RTIME 1 ", bench.StandInOutput);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MS_DOWN);
+                Assert.Equal(0.005, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_MS);
+                Assert.Equal(0.005, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
+            }
+        }
+
+        [Fact]
+        public void MasUpDownAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MAS_UP);
+                Assert.Equal(0.125, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MAS)));
+                Assert.Contains("<- SET_2POINT_RKVMAS 70 1 ", bench.StandInOutput);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MAS_DOWN);
+                Assert.Equal(0.1, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MAS)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_MAS);
+                Assert.Equal(0.1, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MAS)));
+            }
+        }
+
+        [Fact]
+        public void UpAtTheTopAndDownAtTheBottomStay()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MA_DOWN);
+                Assert.Equal(10, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
+                Assert.Contains("<- SET_RMA 0 ", bench.StandInOutput);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSE, Protocol_VGI.DOSE_MODE_3P, 125, 10.0, 0.05, 0.005, Protocol_VGI.FOCUS_NONE);
+                Assert.Equal(125, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_KV_UP);
+                Assert.Equal(125, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+                Assert.Contains("<- SET_RKV 125 ", bench.StandInOutput);
+            }
+        }
+
+        [Fact]
+        public void DensityUpDownSetAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DENSITY_UP);
+                Assert.Equal(-2, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_DENSITY)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DENSITY_DOWN);
+                Assert.Equal(-3, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_DENSITY)));
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DENSITY, 2.0);
+                Assert.Equal(2, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_DENSITY)));
+                Assert.Contains("<- SET_AEC_DENSITY 5 ", bench.StandInOutput);
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_DENSITY);
+                Assert.Equal(2, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_DENSITY)));
+            }
+        }
+
+        [Fact]
+        public void FocusSetAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_FOCUS, Protocol_VGI.FOCUS_LARGE);
+                Assert.Equal(Protocol_VGI.FOCUS_LARGE, bench.Manager.Next(Protocol_VGI.NOTIFY_FOCUS)[0]);
+                Assert.Contains("<- SET_FOCAL_SPOT 2 ", bench.StandInOutput);
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_FOCUS);
+                Assert.Equal(Protocol_VGI.FOCUS_LARGE, bench.Manager.Next(Protocol_VGI.NOTIFY_FOCUS)[0]);
+            }
+        }
+
+        [Fact]
+        public void ReceptorSetByNameAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_RECEPTOR, "BUCKY1");
+                Assert.Equal("BUCKY1", GsManager.String(bench.Manager.Next(Protocol_VGI.NOTIFY_RECEPTOR)));
+                Assert.Contains("<- SET_BUCKY1 ", bench.StandInOutput);
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_RECEPTOR);
+                Assert.Equal("BUCKY1", GsManager.String(bench.Manager.Next(Protocol_VGI.NOTIFY_RECEPTOR)));
+            }
+        }
+
+        [Fact]
+        public void AecFieldSetAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                int field = (int)(Protocol_VGI.AEC_LEFT_ENABLE | Protocol_VGI.AEC_CENTER_ENABLE);
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_AEC_FIELD, Protocol_VGI.AEC_3_CHAMBER, field);
+                byte[] aec = bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FIELD);
+                Assert.Equal(Protocol_VGI.AEC_3_CHAMBER, aec[0]);
+                Assert.Equal(field, BitConverter.ToInt32(aec, 1));
+                Assert.Contains("<- SET_AEC 1 5 ", bench.StandInOutput);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_AEC_FIELD);
+                Assert.Equal(aec, bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FIELD));
+            }
+        }
+
+        [Fact]
+        public void AecFilmSetAndGet()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_AEC_FILM, Protocol_VGI.AECFILM_FAST);
+                Assert.Equal(Protocol_VGI.AECFILM_FAST, bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FILM)[0]);
+                Assert.Contains("<- SET_AEC_SCREEN_FAST ", bench.StandInOutput);
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_AEC_FILM);
+                Assert.Equal(Protocol_VGI.AECFILM_FAST, bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FILM)[0]);
+            }
+        }
+
+        [Fact]
+        public void DoseModeSet2PAnd3P()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSEMODE, Protocol_VGI.DOSE_MODE_2P);
+                Assert.Equal(Protocol_VGI.DOSE_MODE_2P, bench.Manager.Next(Protocol_VGI.NOTIFY_DOSEMODE)[0]);
+                Assert.Contains("<- SET_TIME_MAS_SELECT 2 ", bench.StandInOutput);
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_DOSEMODE);
+                Assert.Equal(Protocol_VGI.DOSE_MODE_2P, bench.Manager.Next(Protocol_VGI.NOTIFY_DOSEMODE)[0]);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSEMODE, Protocol_VGI.DOSE_MODE_3P);
+                Assert.Equal(Protocol_VGI.DOSE_MODE_3P, bench.Manager.Next(Protocol_VGI.NOTIFY_DOSEMODE)[0]);
+            }
+        }
+
+        [Fact]
+        public void SetDoseSendsKvMaTimeAndFocus()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSE, Protocol_VGI.DOSE_MODE_3P, 81, 200.0, 20.0, 0.1, Protocol_VGI.FOCUS_LARGE);
+
+                Assert.Equal(81, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+                Assert.Equal(200, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
+                Assert.Equal(0.1, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
+                Assert.Equal(Protocol_VGI.FOCUS_LARGE, bench.Manager.Next(Protocol_VGI.NOTIFY_FOCUS)[0]);
+                Assert.Contains("<- SET_RKVMATIME 81 13 13 ", bench.StandInOutput);
+            }
+        }
+
+        [Fact]
+        public void ValuesNotInTheirTableAndOtherDoseModesAreRefused()
+        {
+            using (Bench bench = new Bench())
+            {
+                bench.Ready();
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DENSITY, 0.5);
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSE, Protocol_VGI.DOSE_MODE_3P, 81, 11.0, 1.1, 0.1, Protocol_VGI.FOCUS_LARGE);
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSE, Protocol_VGI.DOSE_MODE_3P, 81, 10.0, 1.1, 0.11, Protocol_VGI.FOCUS_LARGE);
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSE, Protocol_VGI.DOSE_MODE_3P, 126, 10.0, 1.1, 0.1, Protocol_VGI.FOCUS_LARGE);
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_RECEPTOR, "BUCKY3");
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSEMODE, Protocol_VGI.DOSE_MODE_1P);
+                // the stand-in answers in order: once this comes back, anything sent before has been answered
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_AEC_FILM, Protocol_VGI.AECFILM_SLOW);
+                bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FILM);
+
+                string received = bench.StandInOutput;
+                foreach (string command in new[] { "SET_AEC_DENSITY", "SET_RKVMATIME", "SET_FOCAL_SPOT", "SET_BUCKY", "SET_TIME_MAS_SELECT" })
+                    Assert.DoesNotContain("<- " + command, received);
+
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_DENSITY);
+                Assert.Equal(-3, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_DENSITY)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_KV);
+                Assert.Equal(70, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+                bench.Manager.Send(Protocol_VGI.COMMAND_GET_RECEPTOR);
+                Assert.Equal("NO-BUCKY", GsManager.String(bench.Manager.Next(Protocol_VGI.NOTIFY_RECEPTOR)));
+            }
+        }
+    }
+}
