@@ -51,7 +51,6 @@ namespace GeneratorStandIn
         private byte m_screen = 2;
         private byte m_densityIndex;
         private byte m_select = 1;
-        private byte m_expState;
         private byte m_hu;
         private byte m_focus = 1;
         private byte m_xray;
@@ -166,7 +165,7 @@ namespace GeneratorStandIn
                     send(202, m_bucky);
                     sendAec();
                     send(230, m_select);
-                    send(240, m_expState);
+                    send(240, 0);
                     send(241, m_hu);
                     send(243, m_focus);
                     send(246, m_xray);
@@ -225,7 +224,33 @@ namespace GeneratorStandIn
                     m_select = d[0];
                     send(230, m_select);
                     break;
+                case 60:
+                    m_xray = d[0];
+                    send(246, m_xray);
+                    break;
+                case 91:
+                    Array.Clear(m_errors);
+                    m_warning = 0;
+                    send(254, m_errors);
+                    send(253, m_warning);
+                    break;
+                case 95:
+                    expose();
+                    break;
             }
+        }
+
+        /// <summary>Ready, exposure, the measured kV, mA and ms (x 10, little-endian), normal, and the heat units up.</summary>
+        private void expose()
+        {
+            send(240, 1);
+            send(240, 2);
+            byte[] measured = new[] { m_kv * 10.0, m_ma[m_maIndex] * 10, m_ms[m_timeIndex] * 1000 * 10 }
+                .SelectMany(value => BitConverter.GetBytes((ushort)Math.Round(value))).ToArray();
+            send(245, measured);
+            send(240, 0);
+            m_hu = (byte)Math.Min(100, m_hu + 1);
+            send(241, m_hu);
         }
 
         private void sendDose()

@@ -73,6 +73,13 @@ namespace GS.NORTAREN.Tests
             return Manager.Collect(Jalvatec.Protocol_VGI.NOTIFY_GENERATOR_STATUS, Jalvatec.Protocol_VGI.NOTIFY_CLEAR_ERROR);
         }
 
+        /// <summary>Ends socat: the serial link is gone.</summary>
+        public void BreakSerialLink()
+        {
+            m_socat.Kill();
+            m_socat.WaitForExit();
+        }
+
         public string StandInOutput
         {
             get { return m_output.ToString(); }
@@ -83,11 +90,8 @@ namespace GS.NORTAREN.Tests
             Gs.OnStop();
             Manager.Dispose();
             StandIn?.Dispose();
-            if (m_socat != null)
-            {
-                m_socat.Kill();
-                m_socat.WaitForExit();
-            }
+            if (m_socat != null && !m_socat.HasExited)
+                BreakSerialLink();
         }
     }
 }

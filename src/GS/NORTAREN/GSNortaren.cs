@@ -35,6 +35,10 @@ namespace GS.NORTAREN
         private const byte SET_AEC = 30;
         private const byte SET_AEC_SCREEN_SLOW = 33;    // SET_AEC_SCREEN_NORMAL, SET_AEC_SCREEN_FAST follow
         private const byte SET_AEC_DENSITY = 40;
+        private const byte SET_XRAY_ENABLE = 60;
+        private const byte SET_RESET = 91;
+        private const byte SET_REBOOT = 92;
+        private const byte SET_SOFTWARE_EXP = 95;
         private const byte SET_FOCAL_SPOT = 96;
         private const byte SET_TIME_MAS_SELECT = 110;
         private const byte SET_2POINT_RKVMAS = 115;
@@ -488,6 +492,44 @@ namespace GS.NORTAREN
             if (bFocus != Protocol_VGI.FOCUS_NONE)
                 bSent &= send(SET_FOCAL_SPOT, bFocus);
             return bSent;
+        }
+
+        public override bool OnSetExposure()
+        {
+            return send(SET_SOFTWARE_EXP);
+        }
+
+        public override bool OnGetExposuredDose()
+        {
+            return NotifyExposuredDOSEValue(m_nFBKV, m_dFBMA, m_dFBMA * m_dFBMS, m_dFBMS);
+        }
+
+        public override bool OnGetHu()
+        {
+            return NotifyHUValue(m_Generator.HeatUnit);
+        }
+
+        public override bool OnResetError()
+        {
+            base.OnResetError();
+            return send(SET_RESET);
+        }
+
+        public override bool OnReboot()
+        {
+            return send(SET_REBOOT);
+        }
+
+        public override bool OnSetExposureEnable(int nExposureEnable)
+        {
+            return send(SET_XRAY_ENABLE, (byte)nExposureEnable);
+        }
+
+        public override bool OnGetStatus()
+        {
+            bool bLinkUp = m_bRunning && m_FirstPacket.WaitOne(0);
+            NotifyGeneratorStatus(bLinkUp ? Protocol_VGI.GENERATOR_GOOD : Protocol_VGI.GENERATOR_ERROR);
+            return NotifyExposureStatus(m_Generator.ExposureStatus);
         }
 
         #endregion GS-Manager commands
