@@ -17,71 +17,26 @@ namespace GS.NORTAREN.Tests
             return BitConverter.ToDouble(payload, 0);
         }
 
-        [Fact]
-        public void KvUpDownAndGet()
+        /// <summary>kV (an int on the pipe, the value on the wire), mA, ms and mAs (doubles, table indices on the wire).</summary>
+        [Theory]
+        [InlineData(Protocol_VGI.COMMAND_SET_KV_UP, Protocol_VGI.COMMAND_SET_KV_DOWN, Protocol_VGI.COMMAND_GET_KV, Protocol_VGI.NOTIFY_KV, 70, 71, "SET_RKV 71")]
+        [InlineData(Protocol_VGI.COMMAND_SET_MA_UP, Protocol_VGI.COMMAND_SET_MA_DOWN, Protocol_VGI.COMMAND_GET_MA, Protocol_VGI.NOTIFY_MA, 10, 12.5, "SET_RMA 1")]
+        [InlineData(Protocol_VGI.COMMAND_SET_MS_UP, Protocol_VGI.COMMAND_SET_MS_DOWN, Protocol_VGI.COMMAND_GET_MS, Protocol_VGI.NOTIFY_MS, 0.005, 0.0063, "SET_RTIME 1")]
+        [InlineData(Protocol_VGI.COMMAND_SET_MAS_UP, Protocol_VGI.COMMAND_SET_MAS_DOWN, Protocol_VGI.COMMAND_GET_MAS, Protocol_VGI.NOTIFY_MAS, 0.1, 0.125, "SET_2POINT_RKVMAS 70 1")]
+        public void UpDownAndGet(ushort up, ushort down, ushort get, ushort notify, double start, double next, string sent)
         {
+            Func<byte[], double> value = payload => notify == Protocol_VGI.NOTIFY_KV ? Int(payload) : Double(payload);
             using (Bench bench = new Bench())
             {
                 bench.Ready();
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_KV_UP);
-                Assert.Equal(71, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
-                Assert.Contains("<- SET_RKV 71 ", bench.StandInOutput);
+                bench.Manager.Send(up);
+                Assert.Equal(next, value(bench.Manager.Next(notify)));
+                Assert.Contains("<- " + sent + " ", bench.StandInOutput);
 
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_KV_DOWN);
-                Assert.Equal(70, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
-                bench.Manager.Send(Protocol_VGI.COMMAND_GET_KV);
-                Assert.Equal(70, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
-            }
-        }
-
-        [Fact]
-        public void MaUpDownAndGet()
-        {
-            using (Bench bench = new Bench())
-            {
-                bench.Ready();
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MA_UP);
-                Assert.Equal(12.5, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
-                Assert.Contains("<- SET_RMA 1 ", bench.StandInOutput);
-
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MA_DOWN);
-                Assert.Equal(10, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
-                bench.Manager.Send(Protocol_VGI.COMMAND_GET_MA);
-                Assert.Equal(10, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MA)));
-            }
-        }
-
-        [Fact]
-        public void MsUpDownAndGet()
-        {
-            using (Bench bench = new Bench())
-            {
-                bench.Ready();
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MS_UP);
-                Assert.Equal(0.0063, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
-                Assert.Contains("<- SET_RTIME 1 ", bench.StandInOutput);
-
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MS_DOWN);
-                Assert.Equal(0.005, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
-                bench.Manager.Send(Protocol_VGI.COMMAND_GET_MS);
-                Assert.Equal(0.005, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
-            }
-        }
-
-        [Fact]
-        public void MasUpDownAndGet()
-        {
-            using (Bench bench = new Bench())
-            {
-                bench.Ready();
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MAS_UP);
-                Assert.Equal(0.125, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MAS)));
-                Assert.Contains("<- SET_2POINT_RKVMAS 70 1 ", bench.StandInOutput);
-
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_MAS_DOWN);
-                Assert.Equal(0.1, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MAS)));
-                bench.Manager.Send(Protocol_VGI.COMMAND_GET_MAS);
-                Assert.Equal(0.1, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MAS)));
+                bench.Manager.Send(down);
+                Assert.Equal(start, value(bench.Manager.Next(notify)));
+                bench.Manager.Send(get);
+                Assert.Equal(start, value(bench.Manager.Next(notify)));
             }
         }
 
