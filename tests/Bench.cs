@@ -36,7 +36,7 @@ namespace GS.NORTAREN.Tests
         /// <summary>
         /// type is the config's link: UDP, TCP, or SERIAL over a socat pty pair (the GS on COM1, the stand-in on GEN)
         /// </summary>
-        public Bench(bool withGenerator = true, string type = "UDP")
+        public Bench(bool withGenerator = true, string type = "UDP", Action beforeStart = null)
         {
             string config = Config;
             if (type != "UDP")
@@ -61,6 +61,7 @@ namespace GS.NORTAREN.Tests
                     StandIn.StartUdp();
             }
 
+            beforeStart?.Invoke();
             Manager = new GsManager();
             Log.SetLogger("NORTAREN");
             Gs = new GSNortaren(config);

@@ -14,15 +14,17 @@ namespace GS.NORTAREN.Tests
     {
         private readonly NamedPipeClientStream m_pipe = new NamedPipeClientStream(".", "Jalvatec_Generator_GS", PipeDirection.InOut, PipeOptions.Asynchronous);
         private readonly BlockingCollection<(uint id, byte[] payload)> m_notifications = new BlockingCollection<(uint, byte[])>();
+        private readonly Task m_connected;
 
         /// <summary>Starts connecting, as GS-Manager does while it starts the GS.</summary>
         public GsManager()
         {
+            m_connected = m_pipe.ConnectAsync(10000);
             Task.Run(async () =>
             {
                 try
                 {
-                    await m_pipe.ConnectAsync(10000);
+                    await m_connected;
                     byte[] header = new byte[12];
                     while (true)
                     {
@@ -42,6 +44,7 @@ namespace GS.NORTAREN.Tests
         /// <summary>Sends a command with its payload: bytes, ints, doubles and null-terminated strings.</summary>
         public void Send(uint command, params object[] values)
         {
+            m_connected.Wait();
             List<byte> payload = new List<byte>();
             foreach (object value in values)
             {
