@@ -77,17 +77,20 @@ namespace GS.NORTAREN.Tests
             }
         }
 
-        [Fact]
-        public void FocusSetAndGet()
+        /// <summary>Focus and AEC film: a byte set, the generator's update, and get.</summary>
+        [Theory]
+        [InlineData(Protocol_VGI.COMMAND_SET_FOCUS, Protocol_VGI.COMMAND_GET_FOCUS, Protocol_VGI.NOTIFY_FOCUS, Protocol_VGI.FOCUS_LARGE, "SET_FOCAL_SPOT 2")]
+        [InlineData(Protocol_VGI.COMMAND_SET_AEC_FILM, Protocol_VGI.COMMAND_GET_AEC_FILM, Protocol_VGI.NOTIFY_AEC_FILM, Protocol_VGI.AECFILM_FAST, "SET_AEC_SCREEN_FAST")]
+        public void SetAndGet(ushort set, ushort get, ushort notify, byte value, string sent)
         {
             using (Bench bench = new Bench())
             {
                 bench.Ready();
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_FOCUS, Protocol_VGI.FOCUS_LARGE);
-                Assert.Equal(Protocol_VGI.FOCUS_LARGE, bench.Manager.Next(Protocol_VGI.NOTIFY_FOCUS)[0]);
-                Assert.Contains("<- SET_FOCAL_SPOT 2 ", bench.StandInOutput);
-                bench.Manager.Send(Protocol_VGI.COMMAND_GET_FOCUS);
-                Assert.Equal(Protocol_VGI.FOCUS_LARGE, bench.Manager.Next(Protocol_VGI.NOTIFY_FOCUS)[0]);
+                bench.Manager.Send(set, value);
+                Assert.Equal(value, bench.Manager.Next(notify)[0]);
+                Assert.Contains("<- " + sent + " ", bench.StandInOutput);
+                bench.Manager.Send(get);
+                Assert.Equal(value, bench.Manager.Next(notify)[0]);
             }
         }
 
@@ -120,20 +123,6 @@ namespace GS.NORTAREN.Tests
 
                 bench.Manager.Send(Protocol_VGI.COMMAND_GET_AEC_FIELD);
                 Assert.Equal(aec, bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FIELD));
-            }
-        }
-
-        [Fact]
-        public void AecFilmSetAndGet()
-        {
-            using (Bench bench = new Bench())
-            {
-                bench.Ready();
-                bench.Manager.Send(Protocol_VGI.COMMAND_SET_AEC_FILM, Protocol_VGI.AECFILM_FAST);
-                Assert.Equal(Protocol_VGI.AECFILM_FAST, bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FILM)[0]);
-                Assert.Contains("<- SET_AEC_SCREEN_FAST ", bench.StandInOutput);
-                bench.Manager.Send(Protocol_VGI.COMMAND_GET_AEC_FILM);
-                Assert.Equal(Protocol_VGI.AECFILM_FAST, bench.Manager.Next(Protocol_VGI.NOTIFY_AEC_FILM)[0]);
             }
         }
 
