@@ -107,8 +107,9 @@ namespace Jalvatec.GS
             if (m_SerialPort == null)
                 return true;
 
-
-            m_SerialPort.Close();
+            // the reading thread closes the port when its read fails, as OnStop's close makes it do
+            lock (m_SerialPort)
+                m_SerialPort.Close();
             return true;
         }
 
