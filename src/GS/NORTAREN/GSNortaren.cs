@@ -279,7 +279,7 @@ namespace GS.NORTAREN
                     m_nFBKV = (int)Math.Round(BitConverter.ToUInt16(packet, DATA_INDEX) / 10.0);
                     m_dFBMA = BitConverter.ToUInt16(packet, DATA_INDEX + 2) / 10.0;
                     m_dFBMS = BitConverter.ToUInt16(packet, DATA_INDEX + 4) / 10.0 / 1000.0;
-                    NotifyExposuredDOSEValue(m_nFBKV, m_dFBMA, m_dFBMA * m_dFBMS, m_dFBMS);
+                    OnGetExposuredDose();
                     break;
                 case UPDATE_XRAY_ENABLE:
                     NotifyExposureEnable(d1);
