@@ -144,7 +144,7 @@ namespace GS.NORTAREN.Tests
         }
 
         [Fact]
-        public void SetDoseSendsKvMaTimeAndFocus()
+        public void SetDoseSendsKvMaTimeAndFocusOrKvMasIn2P()
         {
             using (Bench bench = new Bench())
             {
@@ -156,6 +156,16 @@ namespace GS.NORTAREN.Tests
                 Assert.Equal(0.1, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MS)));
                 Assert.Equal(Protocol_VGI.FOCUS_LARGE, bench.Manager.Next(Protocol_VGI.NOTIFY_FOCUS)[0]);
                 Assert.Contains("<- SET_RKVMATIME 81 13 13 ", bench.StandInOutput);
+
+                // in the generator's 2P mode: kV and the mAs index; an mAs not in its table sends nothing
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSEMODE, Protocol_VGI.DOSE_MODE_2P);
+                bench.Manager.Next(Protocol_VGI.NOTIFY_DOSEMODE);
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSE, Protocol_VGI.DOSE_MODE_2P, 82, 100.0, 11.0, 0.1, Protocol_VGI.FOCUS_NONE);
+                bench.Manager.Send(Protocol_VGI.COMMAND_SET_DOSE, Protocol_VGI.DOSE_MODE_2P, 80, 0.0, 10.0, 0.0, Protocol_VGI.FOCUS_NONE);
+                Assert.Equal(80, Int(bench.Manager.Next(Protocol_VGI.NOTIFY_KV)));
+                Assert.Equal(10, Double(bench.Manager.Next(Protocol_VGI.NOTIFY_MAS)));
+                Assert.Contains("<- SET_2POINT_RKVMAS 80 20 ", bench.StandInOutput);
+                Assert.DoesNotContain("SET_2POINT_RKVMAS 82", bench.StandInOutput);
             }
         }
 

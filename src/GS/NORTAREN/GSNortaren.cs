@@ -485,10 +485,13 @@ namespace GS.NORTAREN
         {
             int maIndex = m_Generator.GetMaToIndex(dMA);
             int msIndex = m_Generator.GetMsToIndex(dMS);
-            if (m_Generator.GetKvToIndex(nKV) < 0 || maIndex < 0 || msIndex < 0)
+            int masIndex = m_Generator.GetMasToIndex(dMAS);
+            bool b2P = m_Generator.DoseMode == Protocol_VGI.DOSE_MODE_2P;
+            if (m_Generator.GetKvToIndex(nKV) < 0 || (b2P ? masIndex < 0 : maIndex < 0 || msIndex < 0))
                 return false;
 
-            bool bSent = send(SET_RKVMATIME, (byte)nKV, (byte)maIndex, (byte)msIndex);
+            bool bSent = b2P ? send(SET_2POINT_RKVMAS, (byte)nKV, (byte)masIndex)
+                             : send(SET_RKVMATIME, (byte)nKV, (byte)maIndex, (byte)msIndex);
             if (bFocus != Protocol_VGI.FOCUS_NONE)
                 bSent &= send(SET_FOCAL_SPOT, bFocus);
             return bSent;
