@@ -128,7 +128,8 @@ namespace Jalvatec.GS
         /// </summary>
         public void StopVxComm()
         {
-            namedPipe.StopNamedPipeServer();
+            namedPipe?.StopNamedPipeServer();
+            isInit = false;
         }
 
 
@@ -1021,7 +1022,7 @@ namespace Jalvatec.GS
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
             vgiHeader.nIDOM = Protocol_VGI.NOTIFY_REQUIRE_POPUP_MESSAGE;
-            vgiHeader.nSize = (uint)(codeByte.Length + msgByte.Length + 6);
+            vgiHeader.nSize = (uint)(codeByte.Length + msgByte.Length + 3);
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
             stream.Write(headerByte, 0, headerByte.Length);
