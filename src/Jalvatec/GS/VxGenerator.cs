@@ -233,7 +233,7 @@ namespace Jalvatec.GS
                 }
                 try
                 {
-                    m_stVGIDataInfo.dMA = m_stVGIDataInfo.dDefaultMA = Convert.ToDouble(vNode.Attributes["MA"].Value);
+                    m_stVGIDataInfo.dMA = m_stVGIDataInfo.dDefaultMA = Convert.ToDouble(vNode.Attributes["MA"].Value, CultureInfo.InvariantCulture);
                 }
                 catch (Exception e)
                 {
@@ -242,7 +242,7 @@ namespace Jalvatec.GS
                 }
                 try
                 {
-                    m_stVGIDataInfo.dMS = m_stVGIDataInfo.dDefaultMS = Convert.ToDouble(vNode.Attributes["MS"].Value);
+                    m_stVGIDataInfo.dMS = m_stVGIDataInfo.dDefaultMS = Convert.ToDouble(vNode.Attributes["MS"].Value, CultureInfo.InvariantCulture);
                 }
                 catch (Exception e)
                 {
@@ -251,7 +251,7 @@ namespace Jalvatec.GS
                 }
                 try
                 {
-                    m_stVGIDataInfo.dMAS = m_stVGIDataInfo.dDefaultMAS = Convert.ToDouble(vNode.Attributes["MAS"].Value);
+                    m_stVGIDataInfo.dMAS = m_stVGIDataInfo.dDefaultMAS = Convert.ToDouble(vNode.Attributes["MAS"].Value, CultureInfo.InvariantCulture);
                 }
                 catch (Exception e)
                 {
@@ -261,12 +261,12 @@ namespace Jalvatec.GS
 
                 try
                 {
-                    m_stVGIDataInfo.dDensity = m_stVGIDataInfo.dDefaultDensity = Convert.ToDouble(vNode.Attributes["Density"].Value);
+                    m_stVGIDataInfo.dDensity = m_stVGIDataInfo.dDefaultDensity = Convert.ToDouble(vNode.Attributes["Density"].Value, CultureInfo.InvariantCulture);
                 }
                 catch (System.Exception)
                 {
                     Logger.Log.d(className, "No Density of DefaultValue in Dose Table.");
-                    m_stVGIDataInfo.dDensity = -1;
+                    m_stVGIDataInfo.dDensity = m_stVGIDataInfo.dDefaultDensity = -1;
                 }
             }
 
@@ -776,7 +776,7 @@ namespace Jalvatec.GS
 
         public int GetDensityToIndex(double dDensity)
         {
-            if (dDensity < DensityList[0] || dDensity > DensityList[DensityList.Count - 1])
+            if (DensityList.Count == 0 || dDensity < DensityList[0] || dDensity > DensityList[DensityList.Count - 1])
                 return -999999;
 
             return DensityList.FindIndex(data => dDensity == data);
