@@ -18,9 +18,6 @@ namespace GS.NORTAREN.Tests
     {
         public const string Config = "GS.NORTAREN.xml";
 
-        // VxUDP keeps its socket in static fields and closes it in its finalizer: every GS stays reachable.
-        private static readonly List<GSNortaren> Started = new List<GSNortaren>();
-
         static Bench()
         {
             // the GS's constructor blocks the test's pool thread, as it blocks MainWindow's thread: keep the pipe's threads coming
@@ -65,7 +62,6 @@ namespace GS.NORTAREN.Tests
             Manager = new GsManager();
             Log.SetLogger("NORTAREN");
             Gs = new GSNortaren(config);
-            Started.Add(Gs);
         }
 
         /// <summary>Waits for the generator status and the whole CONNECT answer (its last update clears the error).</summary>

@@ -11,10 +11,10 @@ namespace Jalvatec.GS
 
         private int m_myPort;
         private EndPoint m_epRemote;
-        private static Socket m_client;
-        private static int recv;
-        private static IPEndPoint m_serverEP;
-        private static IPEndPoint m_reader;
+        private Socket m_client;
+        private int recv;
+        private IPEndPoint m_serverEP;
+        private IPEndPoint m_reader;
         private string m_serverIpAddr = "127.0.0.1";
         private int m_serverPort = 8080;
 
@@ -67,12 +67,13 @@ namespace Jalvatec.GS
                     return false;
                 }
             }
-            return true;
+            return m_client != null;
         }
 
         public byte[] Read()
         {
             Byte[] recv_msg = new byte[14];
+            recv = 0;
         
             if (m_client != null)
             {
