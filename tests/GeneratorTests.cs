@@ -123,6 +123,7 @@ namespace GS.NORTAREN.Tests
                     status = bench.Manager.Next(Protocol_VGI.NOTIFY_GENERATOR_STATUS)[0];
                 }
                 Assert.Equal(Protocol_VGI.GENERATOR_ERROR, status);
+                Assert.False(bench.Gs.OnKvUp());
             }
         }
 

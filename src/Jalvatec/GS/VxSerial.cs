@@ -91,7 +91,7 @@ namespace Jalvatec.GS
                         Log.d(className, "port open :{0}", port);
                         return true;
                     }
-                    catch (UnauthorizedAccessException)
+                    catch (Exception)
                     {
                         m_SerialPort.Close();
                         continue;
@@ -155,6 +155,7 @@ namespace Jalvatec.GS
                     Log.i(className, "Port closed. " + e.ToString());
                     
                     DisConnect();
+                    return false;
                 }
             }
 
