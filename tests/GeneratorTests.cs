@@ -140,6 +140,10 @@ namespace GS.NORTAREN.Tests
                 string exit = log.Substring(log.LastIndexOf("COMMAND_SET_EXIT"));
                 Assert.Contains("Generator link closed.", exit);
                 Assert.Contains("StopNamedPipeServer", exit);
+
+                // connecting again waits for the generator's answer once more
+                bench.StandIn.Dispose();
+                Assert.False(bench.Gs.OnConnect());
             }
         }
     }

@@ -123,6 +123,7 @@ namespace GS.NORTAREN
             m_ReadThread.IsBackground = true;
             m_ReadThread.Start();
 
+            m_FirstPacket.Reset();
             send(CONNECT);
             if (!m_FirstPacket.WaitOne(CONNECT_TIMEOUT))
             {
