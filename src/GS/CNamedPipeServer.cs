@@ -98,6 +98,9 @@ namespace GS
                 catch (Exception e)
                 {
                     Log.d(className, "GS-Manager disconnected: {0}", e.Message);
+                    // the pipe could not be made: try again a little later
+                    if (pipe == null)
+                        await Task.Delay(1000);
                 }
                 finally
                 {
