@@ -39,7 +39,7 @@ namespace GS
             }
         }
 
-        public static int ObjctSizeOf(object obj)
+        public static int ObjectSizeOf(object obj)
         {
             return Marshal.SizeOf(obj);
         }

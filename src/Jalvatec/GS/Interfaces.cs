@@ -102,7 +102,7 @@ namespace Jalvatec.GS
         bool OnGetDoseTable();
         bool OnGetDoseMode();
         bool OnSetDoseMode(byte bDoseMode);
-        bool OnGetQureyFunction();
+        bool OnGetQueryFunction();
         bool OnGetAecField();
         bool OnSetAecField(byte bAecType, uint nAecField);
         bool OnGetAecFilm();

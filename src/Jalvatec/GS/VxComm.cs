@@ -794,7 +794,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             string sCodeTemp;
             string sMessageTemp;
-            byte bCodeLenght;
+            byte bCodeLength;
             byte bMsgLength;
 
             System.IO.MemoryStream stream = new System.IO.MemoryStream(562);
@@ -812,7 +812,7 @@ namespace Jalvatec.GS
             byte[] codeByte = Utils.StringToNullByte(sCodeTemp);
             byte[] msgByte = Utils.StringToNullByte(sMessageTemp);
 
-            bCodeLenght = (byte)(sCodeTemp.Length + 1);
+            bCodeLength = (byte)(sCodeTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
             vgiHeader.nIDOM = Protocol_VGI.NOTIFY_ERROR;
@@ -821,7 +821,7 @@ namespace Jalvatec.GS
 
             stream.Write(headerByte, 0, headerByte.Length);
             stream.WriteByte(bRecoverable);
-            stream.WriteByte(bCodeLenght);
+            stream.WriteByte(bCodeLength);
             stream.Write(codeByte, 0, codeByte.Length);
             stream.WriteByte(bMsgLength);
             stream.Write(msgByte, 0, msgByte.Length);
@@ -845,7 +845,7 @@ namespace Jalvatec.GS
             System.IO.MemoryStream stream = new System.IO.MemoryStream(100);
             string sCodeTemp;
             string sMessageTemp;
-            byte bCodeLenght;
+            byte bCodeLength;
             byte bMsgLength;
 
             if (sCode.Length > 254)
@@ -861,7 +861,7 @@ namespace Jalvatec.GS
             byte[] codeByte = Utils.StringToNullByte(sCodeTemp);
             byte[] msgByte = Utils.StringToNullByte(sMessageTemp);
 
-            bCodeLenght = (byte)(sCodeTemp.Length + 1);
+            bCodeLength = (byte)(sCodeTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
             vgiHeader.nIDOM = Protocol_VGI.NOTIFY_WARNING;
@@ -870,7 +870,7 @@ namespace Jalvatec.GS
 
             stream.Write(headerByte, 0, headerByte.Length);
             stream.WriteByte((byte)1);
-            stream.WriteByte(bCodeLenght);
+            stream.WriteByte(bCodeLength);
             stream.Write(codeByte, 0, codeByte.Length);
             stream.WriteByte(bMsgLength);
             stream.Write(msgByte, 0, msgByte.Length);
@@ -893,7 +893,7 @@ namespace Jalvatec.GS
             System.IO.MemoryStream stream = new System.IO.MemoryStream(100);
             string sCodeTemp;
             string sMessageTemp;
-            byte bCodeLenght;
+            byte bCodeLength;
             byte bMsgLength;
 
             if (sCode.Length > 254)
@@ -909,7 +909,7 @@ namespace Jalvatec.GS
             byte[] codeByte = Utils.StringToNullByte(sCodeTemp);
             byte[] msgByte = Utils.StringToNullByte(sMessageTemp);
 
-            bCodeLenght = (byte)(sCodeTemp.Length + 1);
+            bCodeLength = (byte)(sCodeTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
             vgiHeader.nIDOM = Protocol_VGI.NOTIFY_INTERLOCK;
@@ -917,7 +917,7 @@ namespace Jalvatec.GS
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
             stream.Write(headerByte, 0, headerByte.Length);
-            stream.WriteByte(bCodeLenght);
+            stream.WriteByte(bCodeLength);
             stream.Write(codeByte, 0, codeByte.Length);
             stream.WriteByte(bMsgLength);
             stream.Write(msgByte, 0, msgByte.Length);
@@ -989,20 +989,20 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// Notifies the require poup message.
+        /// Notifies the require popup message.
         /// </summary>
         /// <param name="nType">The n type.</param>
         /// <param name="sTitle">The s title.</param>
         /// <param name="sMsg">The s MSG.</param>
         /// <returns></returns>
-        public bool NotifyRequirePoupMessage(int nType, string sTitle, string sMsg)
+        public bool NotifyRequirePopupMessage(int nType, string sTitle, string sMsg)
         {
-            Logger.Log.d(className, "NotifyRequirePoupMessage");
+            Logger.Log.d(className, "NotifyRequirePopupMessage");
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(100);
             string sTitleTemp;
             string sMessageTemp;
-            byte bTitleLenght;
+            byte bTitleLength;
             byte bMsgLength;
 
             if (sTitle.Length > 254)
@@ -1018,7 +1018,7 @@ namespace Jalvatec.GS
             byte[] codeByte = Utils.StringToNullByte(sTitleTemp);
             byte[] msgByte = Utils.StringToNullByte(sMessageTemp);
 
-            bTitleLenght = (byte)(sTitleTemp.Length + 1);
+            bTitleLength = (byte)(sTitleTemp.Length + 1);
             bMsgLength = (byte)(sMessageTemp.Length + 1);
 
             vgiHeader.nIDOM = Protocol_VGI.NOTIFY_REQUIRE_POPUP_MESSAGE;
@@ -1027,7 +1027,7 @@ namespace Jalvatec.GS
 
             stream.Write(headerByte, 0, headerByte.Length);
             stream.Write(BitConverter.GetBytes(nType), 0, 1);
-            stream.WriteByte(bTitleLenght);
+            stream.WriteByte(bTitleLength);
             stream.Write(codeByte, 0, codeByte.Length);
             stream.WriteByte(bMsgLength);
             stream.Write(msgByte, 0, msgByte.Length);
@@ -1175,7 +1175,7 @@ namespace Jalvatec.GS
             if (pData == null)
                 return;
 
-            int headerStructSize = Utils.ObjctSizeOf(Protocol_VGI.VGI_HEADER_INIT);
+            int headerStructSize = Utils.ObjectSizeOf(Protocol_VGI.VGI_HEADER_INIT);
             if (pData.Length < headerStructSize)
                 return;
 
@@ -1266,7 +1266,7 @@ namespace Jalvatec.GS
 
                 case Protocol_VGI.COMMAND_QUERY_FUNCTION:
                     Logger.Log.d(className, "COMMAND_QUERY_FUNCTION");
-                    this.OnGetQureyFunction();
+                    this.OnGetQueryFunction();
                     break;
                 case Protocol_VGI.COMMAND_GET_AEC_FIELD:
                     Logger.Log.d(className, "COMMAND_GET_AEC_FIELD");
@@ -1621,7 +1621,7 @@ namespace Jalvatec.GS
         //---------------GSManager (gs-m.exe) Interface Function---------------------------------
         public virtual bool OnSetDensity(double dDensity)
         {
-            Logger.Log.i(className, "Called function 'OnSetDesity'. You need override the function to use.");
+            Logger.Log.i(className, "Called function 'OnSetDensity'. You need override the function to use.");
             return true;
         }
 
@@ -1742,14 +1742,14 @@ namespace Jalvatec.GS
             return true;
         }
         
-        public virtual bool OnGetQureyFunction()
+        public virtual bool OnGetQueryFunction()
         {
             if (this.VxGenerator != null)
             {
                 NotifyDefaultDOSEValue(this.VxGenerator.DefaultKV, this.VxGenerator.DefaultMA, this.VxGenerator.DefaultMAS, this.VxGenerator.DefaultMS, this.VxGenerator.DefaultDensity, this.VxGenerator.DefaultBackupAEC, (int)this.VxGenerator.DefaultAecField);
                 if (VxGenerator.GetAecFilmSpeedListString() != "")
                     NotifyAECFilmList(VxGenerator.GetAecFilmSpeedListString());
-                NotifyQueryFunction(VxGenerator.QueryFucntion);
+                NotifyQueryFunction(VxGenerator.QueryFunction);
             }
 
             return true;
@@ -1899,7 +1899,7 @@ namespace Jalvatec.GS
 
         public virtual bool OnBodySize(byte bBodySize)
         {
-            Logger.Log.i(className, "Called function 'OnBodySieze'. You need override the function to use.");
+            Logger.Log.i(className, "Called function 'OnBodySize'. You need override the function to use.");
             return true;
         }
         

@@ -27,7 +27,7 @@ namespace Jalvatec.GS
 
         // only for nortaren
         protected byte BackupModeForAec;
-        protected uint m_DefualtAecValue;
+        protected uint m_DefaultAecValue;
         protected int m_maxSmallMA;
 
 #region Construction/Destruction
@@ -83,7 +83,7 @@ namespace Jalvatec.GS
 
             InitConnectionInfo(xml);
 
-            InitQureryFunction(xml);
+            InitQueryFunction(xml);
 
             if (!InitDoseTable(xml))
                 return false;
@@ -280,7 +280,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Left"].Value) == 1)
-                        m_DefualtAecValue |= (uint)Protocol_VGI.AEC_LEFT_ENABLE;
+                        m_DefaultAecValue |= (uint)Protocol_VGI.AEC_LEFT_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -289,7 +289,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Center"].Value) == 1)
-                        m_DefualtAecValue |= (uint)Protocol_VGI.AEC_CENTER_ENABLE;
+                        m_DefaultAecValue |= (uint)Protocol_VGI.AEC_CENTER_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -298,7 +298,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Right"].Value) == 1)
-                        m_DefualtAecValue |= (uint)Protocol_VGI.AEC_RIGHT_ENABLE;
+                        m_DefaultAecValue |= (uint)Protocol_VGI.AEC_RIGHT_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -345,9 +345,9 @@ namespace Jalvatec.GS
             return bRet;
         }
 
-        private void InitQureryFunction(XmlDocument xml)
+        private void InitQueryFunction(XmlDocument xml)
         {
-            Logger.Log.d(className, "InitQureryFunction");
+            Logger.Log.d(className, "InitQueryFunction");
             m_stVGIDataInfo.nFunction = 0;
             m_stVGIDataInfo.nDOSEMode = 0;
             int nUndefined = 0;
@@ -636,7 +636,7 @@ namespace Jalvatec.GS
                 }
                 catch (Exception e)
                 {
-                    Logger.Log.d(className, "Exception occurred in InitQureryFunction: {0}", e.ToString());
+                    Logger.Log.d(className, "Exception occurred in InitQueryFunction: {0}", e.ToString());
                 }
 
             }
@@ -647,7 +647,7 @@ namespace Jalvatec.GS
             }
         }
 
-        public uint QueryFucntion
+        public uint QueryFunction
         {
             get { return m_stVGIDataInfo.nFunction; }
             set { m_stVGIDataInfo.nFunction = value; }
@@ -821,7 +821,7 @@ namespace Jalvatec.GS
 
         public uint DefaultAecField
         {
-            get { return m_DefualtAecValue; }
+            get { return m_DefaultAecValue; }
         }
 
         // Exposure Value

@@ -53,9 +53,9 @@ namespace Jalvatec.GS
             return true;
         }
 
-        public bool SetRTS(bool bENable)
+        public bool SetRTS(bool bEnable)
         {
-            m_SerialPort.RtsEnable = bENable;
+            m_SerialPort.RtsEnable = bEnable;
             return true;
         }
 
