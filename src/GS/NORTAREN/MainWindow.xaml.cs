@@ -34,7 +34,7 @@ namespace GS.NORTAREN
 
             //로그
             Jalvatec.GS.Logger.Log.SetLogger("NORTAREN");
-            GSNortaren _uh = new GSNortaren("GS.NORTAREN.xml");
+            GSNortaren gsNortaren = new GSNortaren("GS.NORTAREN.xml");
 
             this.WindowState = WindowState.Minimized;
             this.ShowInTaskbar = false;

@@ -257,14 +257,14 @@ namespace Jalvatec.GS
             Logger.Log.d(className, "NotifyReceptor sReceptor : {0}", sReceptor);
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(100);
-            string FocusString;
+            string sReceptorTemp;
 
             if (sReceptor.Length > 254)
-                FocusString = sReceptor.Substring(0, 254);
+                sReceptorTemp = sReceptor.Substring(0, 254);
             else
-                FocusString = sReceptor.Substring(0, sReceptor.Length);
+                sReceptorTemp = sReceptor.Substring(0, sReceptor.Length);
 
-            byte[] ReceptorByte = Utils.StringToNullByte(FocusString);
+            byte[] ReceptorByte = Utils.StringToNullByte(sReceptorTemp);
             
             vgiHeader.nIDOM = Protocol_VGI.NOTIFY_RECEPTOR;
             vgiHeader.nSize = (uint)ReceptorByte.Length;
