@@ -869,7 +869,7 @@ namespace Jalvatec.GS
             byte[] headerByte = Utils.StructToByte(vgiHeader);
 
             stream.Write(headerByte, 0, headerByte.Length);
-            stream.WriteByte((byte)1);
+            stream.WriteByte(Protocol_VGI.WARNING_GENERATOR);
             stream.WriteByte(bCodeLength);
             stream.Write(codeByte, 0, codeByte.Length);
             stream.WriteByte(bMsgLength);
@@ -1074,7 +1074,7 @@ namespace Jalvatec.GS
             Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
             System.IO.MemoryStream stream = new System.IO.MemoryStream(20);
 
-            vgiHeader.nIDOM = 60;
+            vgiHeader.nIDOM = Protocol_VGI.NOTIFY_GUI_OPTION;
             vgiHeader.nSize = sizeof(byte) + (sizeof(int) * 4);
 
             byte[] headerByte = Utils.StructToByte(vgiHeader);

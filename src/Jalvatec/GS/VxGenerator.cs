@@ -359,7 +359,7 @@ namespace Jalvatec.GS
                     if (Nodes["Support2PMode"] != null && Nodes["Support2PMode"].Attributes["Value"] != null && Nodes["Support2PMode"].Attributes["Value"].Value == "1")
                     {
                         m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.Support2PMode;
-                        m_stVGIDataInfo.nDOSEMode = 2;
+                        m_stVGIDataInfo.nDOSEMode = Protocol_VGI.DOSE_MODE_2P;
                     }
                     else
                     {
@@ -369,7 +369,7 @@ namespace Jalvatec.GS
                     if (Nodes["Support3PMode"] != null && Nodes["Support3PMode"].Attributes["Value"] != null && Nodes["Support3PMode"].Attributes["Value"].Value == "1")
                     {
                         m_stVGIDataInfo.nFunction |= (uint)GS_FUNCTION.Support3PMode;
-                        m_stVGIDataInfo.nDOSEMode = 3;
+                        m_stVGIDataInfo.nDOSEMode = Protocol_VGI.DOSE_MODE_3P;
                     }
                     else
                     {
