@@ -448,7 +448,7 @@ namespace Jalvatec.GS
             vgiHeader.nIDOM =   Protocol_VGI.NOTIFY_HU_VALUE;
             vgiHeader.nSize =   sizeof(byte);
 
-            byte byteParam = (byte)(Convert.ToByte(nVHU));
+            byte byteParam = Convert.ToByte(nVHU);
 
             byte[] bytesHeader = Utils.StructToByte(vgiHeader);
             stream.Write(bytesHeader, 0, bytesHeader.Length);
@@ -1465,7 +1465,7 @@ namespace Jalvatec.GS
         /// </summary>
         private static bool hasPayload(byte[] pData, int nHeaderSize, int nCount)
         {
-            return pData != null && nHeaderSize >= 0 && (long)pData.Length >= (long)nHeaderSize + nCount;
+            return pData != null && nHeaderSize >= 0 && pData.Length >= (long)nHeaderSize + nCount;
         }
 
         /// <summary>
@@ -1504,14 +1504,13 @@ namespace Jalvatec.GS
         /// <returns></returns>
         protected bool setReceptor(byte[] pData, int nHeaderSize)
         {
-            Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
-            vgiHeader = Utils.ByteToStruct<Protocol_VGI.VGI_HEADER>(pData);
+            Protocol_VGI.VGI_HEADER vgiHeader = Utils.ByteToStruct<Protocol_VGI.VGI_HEADER>(pData);
             string sReceptor = "";
 
             if (!hasPayload(pData, nHeaderSize, 0))
                 return false;
 
-            int nLength = (int)Math.Min((long)vgiHeader.nSize, (long)(pData.Length - nHeaderSize));
+            int nLength = (int)Math.Min((long)vgiHeader.nSize, pData.Length - nHeaderSize);
             sReceptor = Utils.BytesToNullString(pData, nHeaderSize, nLength);
             OnSetReceptor(sReceptor);
             return true;
@@ -1550,8 +1549,7 @@ namespace Jalvatec.GS
         /// <returns></returns>
         protected bool setApr(byte[] pData, int nHeaderSize)
         {
-            Protocol_VGI.VGI_HEADER vgiHeader = Protocol_VGI.VGI_HEADER_INIT;
-            vgiHeader = Utils.ByteToStruct<Protocol_VGI.VGI_HEADER>(pData);
+            Protocol_VGI.VGI_HEADER vgiHeader = Utils.ByteToStruct<Protocol_VGI.VGI_HEADER>(pData);
 
             byte bDoseMode = 0x01;
             uint nKv = 0;

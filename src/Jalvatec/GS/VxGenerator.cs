@@ -280,7 +280,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Left"].Value) == 1)
-                        m_DefaultAecValue |= (uint)Protocol_VGI.AEC_LEFT_ENABLE;
+                        m_DefaultAecValue |= Protocol_VGI.AEC_LEFT_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -289,7 +289,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Center"].Value) == 1)
-                        m_DefaultAecValue |= (uint)Protocol_VGI.AEC_CENTER_ENABLE;
+                        m_DefaultAecValue |= Protocol_VGI.AEC_CENTER_ENABLE;
                 }
                 catch (Exception e)
                 {
@@ -298,7 +298,7 @@ namespace Jalvatec.GS
                 try
                 {
                     if (Convert.ToInt32(vNode.Attributes["Right"].Value) == 1)
-                        m_DefaultAecValue |= (uint)Protocol_VGI.AEC_RIGHT_ENABLE;
+                        m_DefaultAecValue |= Protocol_VGI.AEC_RIGHT_ENABLE;
                 }
                 catch (Exception e)
                 {

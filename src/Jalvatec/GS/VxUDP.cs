@@ -35,7 +35,7 @@ namespace Jalvatec.GS
             m_reader = new IPEndPoint(IPAddress.Any, m_myPort);
             m_serverEP = new IPEndPoint(IPAddress.Parse(m_serverIpAddr), m_serverPort);
 
-            m_epRemote = (EndPoint)m_reader;
+            m_epRemote = m_reader;
 
             m_client.Bind(m_reader);
 
@@ -59,7 +59,7 @@ namespace Jalvatec.GS
             {
                 try
                 {
-                    m_client.SendTo(msg, msg.Length, SocketFlags.None, (EndPoint)m_serverEP);
+                    m_client.SendTo(msg, msg.Length, SocketFlags.None, m_serverEP);
                 }
                 catch (Exception e)
                 {
