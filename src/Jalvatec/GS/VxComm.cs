@@ -278,7 +278,7 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// Notifies the AEC speed filed for DL 2.0 [f1].
+        /// Notifies the AEC speed filed for DL 2.0.
         /// </summary>
         /// <param name="nType">The n type.</param>
         /// <param name="nValue">The n value.</param>
@@ -302,7 +302,7 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// Notifies the AEC film list for DL 2.0 [f1].
+        /// Notifies the AEC film list for DL 2.0.
         /// </summary>
         /// <param name="szFilmList">The sz film list.</param>
         /// <returns>true : success / false : failed</returns>
@@ -336,7 +336,7 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// Notifies the AEC film for DL 2.0 [f1].
+        /// Notifies the AEC film for DL 2.0.
         /// </summary>
         /// <param name="nFilm">The n film.</param>
         /// <returns>true : success / false : failed</returns>
@@ -381,7 +381,7 @@ namespace Jalvatec.GS
         }
 
         
-        //6.10. Notify DOSE Mode N -> Auto [f2]
+        //6.10. Notify DOSE Mode N -> Auto
         /// <summary>
         /// Notifies the DOSE mode.
         /// </summary>
@@ -483,7 +483,7 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// 6.22. Notify exposure status [f12]
+        /// 6.22. Notify exposure status
         /// </summary>
         /// <param name="bStatus">The b status.</param>
         /// <returns>true : success / false : failed</returns>
@@ -691,7 +691,7 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// Notifies the size of the c m.------------f fix 8
+        /// Notifies the CM size.
         /// </summary>
         /// <param name="nCM">The n cm.</param>
         /// <returns></returns>
@@ -1350,7 +1350,7 @@ namespace Jalvatec.GS
                     setBodySize(pData, headerStructSize);
                     break;
                 case Protocol_VGI.COMMAND_SET_CM_SIZE:
-                    Logger.Log.d(className, "COMMAND_SET_CM_SIZE");  //------------------f fix 8
+                    Logger.Log.d(className, "COMMAND_SET_CM_SIZE");
                     setCMSize(pData, headerStructSize);
                     break;
                 case Protocol_VGI.COMMAND_GET_BODY_SIZE:
@@ -1358,7 +1358,7 @@ namespace Jalvatec.GS
                     this.OnGetBodysize();
                     break;
                 case Protocol_VGI.COMMAND_GET_CM_SIZE:
-                    Logger.Log.d(className, "COMMAND_GET_CM_SIZE");  //------------f fix 11
+                    Logger.Log.d(className, "COMMAND_GET_CM_SIZE");
                     this.OnGetCMSize();
                     break;
                 case Protocol_VGI.COMMAND_SET_APR:
@@ -1529,7 +1529,7 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// Sets the size of the c m.-----------------f fix 8
+        /// Sets the CM size.
         /// </summary>
         /// <param name="pData">The p data.</param>
         /// <param name="nHeaderSize">Size of the n header.</param>
@@ -1901,7 +1901,7 @@ namespace Jalvatec.GS
             return true;
         }
         
-        public virtual bool OnSetCMSize(uint nCmSize)  //--------------------f fix 8
+        public virtual bool OnSetCMSize(uint nCmSize)
         {
             Logger.Log.i(className, "Called function 'OnSetCMSize'. You need override the function to use.");
             return true;
@@ -1913,7 +1913,7 @@ namespace Jalvatec.GS
             return true;
         }
 
-        public virtual bool OnGetCMSize()   //--------------------f fix 11
+        public virtual bool OnGetCMSize()
         {
             Logger.Log.i(className, "Called function 'OnGetCMSize'. You need override the function to use.");
             return true;
