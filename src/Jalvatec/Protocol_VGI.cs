@@ -172,7 +172,7 @@ namespace Jalvatec
         public const byte DOSE_MA_VALID = 0x02;
         public const byte DOSE_MS_VALID = 0x04;
         public const byte DOSE_MAS_VALID = 0x08;
-        public const byte DOSE_DANSITY_VALID = 0x10;
+        public const byte DOSE_DENSITY_VALID = 0x10;
 
         //DOSEMODE
         public const byte DOSE_MODE_0P = 0x00;
@@ -351,7 +351,7 @@ namespace Jalvatec
                 case NOTIFY_DAP_VALUE:             return "NOTIFY_DAP_VALUE";
                 case NOTIFY_EXPOSURE_ENABLE:       return "NOTIFY_EXPOSURE_ENABLE";
                 case NOTIFY_DEFAULT_DOSE_VALUE:    return "NOTIFY_DEFAULT_DOSE_VALUE";
-                //Fulro Notify
+                //Fluoro Notify
                 case NOTIFY_RAD_PREPARATION_STATE:          return "NOTIFY_RAD_PREPARATION_STATE";
                 case NOTIFY_FLUOROSCOPIC_RAD_CURVE:         return "NOTIFY_FLUOROSCOPIC_RAD_CURVE";
                 default:                               return Convert.ToString(nCode);
@@ -475,7 +475,7 @@ namespace Jalvatec
             public string szPOPUPTitle;       //팝업창 Title 
             public string szPOPUPMsg;         //팝업창 bodymessage
             public int nExpCount;
-            public double dFocusSamllMax;
+            public double dFocusSmallMax;
             public byte nGUIType;     
             public ushort nGS_TXPort;
             public ushort nGS_RXPort;
@@ -574,7 +574,7 @@ namespace Jalvatec
         //MS
         public struct VGI_NOTIFY_MS { public double dMS; }
 
-        //RECEPTER
+        //RECEPTOR
         public struct VGI_NOTIFY_RECEPTOR { public string szReceptor; }
         public struct VGI_NOTIFY_RECEPTOR_LIST { public string szReceptor; }
 

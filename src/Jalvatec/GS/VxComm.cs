@@ -278,7 +278,7 @@ namespace Jalvatec.GS
         }
 
         /// <summary>
-        /// Notifies the AEC speed filed for DL 2.0.
+        /// Notifies the AEC speed field for DL 2.0.
         /// </summary>
         /// <param name="nType">The n type.</param>
         /// <param name="nValue">The n value.</param>

@@ -33,12 +33,12 @@ namespace Jalvatec.GS
 #region Construction/Destruction
         public VxGenerator()
         {
-            Logger.Log.d(className, "VxGenerartor base");
+            Logger.Log.d(className, "VxGenerator base");
         }
 
         public VxGenerator(string configFile)
         {
-            Logger.Log.d(className, "VxGenerartor");
+            Logger.Log.d(className, "VxGenerator");
             m_configFile = configFile;
             if (!initializeData())
             {
@@ -643,7 +643,7 @@ namespace Jalvatec.GS
 
             if (nUndefined > 0)
             {
-                Logger.Log.d(className, "Amount of no existing QueryFuction : {0}", nUndefined);
+                Logger.Log.d(className, "Amount of no existing QueryFunction : {0}", nUndefined);
             }
         }
 
@@ -653,13 +653,13 @@ namespace Jalvatec.GS
             set { m_stVGIDataInfo.nFunction = value; }
         }
 
-        /* Nortaren Serise for Film Speed*/        
+        /* Nortaren Series for Film Speed*/        
         public List<string> GetAecFilmSpeedList()
         {
             return m_vFilmSpeed;
         }
 
-        /* Nortaren Serise for Film Speed*/
+        /* Nortaren Series for Film Speed*/
         public string GetAecFilmSpeedListString()
         {
             string key = "";
