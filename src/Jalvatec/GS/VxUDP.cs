@@ -12,7 +12,6 @@ namespace Jalvatec.GS
         private int m_myPort;
         private EndPoint m_epRemote;
         private Socket m_client;
-        private int recv;
         private IPEndPoint m_serverEP;
         private IPEndPoint m_reader;
         private string m_serverIpAddr = "127.0.0.1";
@@ -73,7 +72,7 @@ namespace Jalvatec.GS
         public byte[] Read()
         {
             Byte[] recv_msg = new byte[14];
-            recv = 0;
+            int recv = 0;
         
             if (m_client != null)
             {
